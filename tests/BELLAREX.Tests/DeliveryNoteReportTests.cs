@@ -29,9 +29,15 @@ namespace BELLAREX.Tests
             w06r.GetDeliveryNoteReport("EXCEL");
         }
 
+        //报表以合同号命名的工作簿
+        static string FileOf(string lfd)
+        {
+            return Path.Combine(PathHelper.ApplicationPath, "Report\\01_" + lfd + ".xls");
+        }
+
         static IWorkbook Open(string lfd)
         {
-            using (FileStream fs = File.OpenRead(Path.Combine(PathHelper.ApplicationPath, "Report\\01_" + lfd + ".xls")))
+            using (FileStream fs = File.OpenRead(FileOf(lfd)))
             {
                 return new HSSFWorkbook(fs);
             }
@@ -47,7 +53,7 @@ namespace BELLAREX.Tests
         public void GetDeliveryNoteReport_WritesTheNoteIntoANewSheet()
         {
             IntexRows.AddOrder("700004");
-            File.Delete(Path.Combine(PathHelper.ApplicationPath, "Report\\01_700004.xls"));
+            File.Delete(FileOf("700004"));
 
             Query("700004", IntexRows.Red);
 
@@ -67,7 +73,7 @@ namespace BELLAREX.Tests
         public void NotesOfOneContract_GatherInOneWorkbook()
         {
             IntexRows.AddOrder("700005");
-            File.Delete(Path.Combine(PathHelper.ApplicationPath, "Report\\01_700005.xls"));
+            File.Delete(FileOf("700005"));
 
             Query("700005", IntexRows.Red);
             Query("700005", IntexRows.Blue);
