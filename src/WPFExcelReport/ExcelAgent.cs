@@ -11,7 +11,7 @@ namespace WPFExcelReport {
     public class ExcelAgent {
         public string Company;//客户简称
         public string strExcelFile;//EXCEL模板文件名称
-        private IWorkbook template;//模板工作簿
+        private byte[] template;//模板文件内容
         private IWorkbook workbook;//要保存的工作簿
         private ISheet sheet;//新建的工作表
         private string fileName;//保存的文件
@@ -24,15 +24,15 @@ namespace WPFExcelReport {
 
         //打开模板
         public void Open(string file) {
-            template = Read(file);
+            template = File.ReadAllBytes(file);
         }
 
         /// <summary>
-        /// 文件已存在则在其中，否则在模板中，复制模板工作表sheetName为newSheetName，替换同名的工作表
+        /// 文件已存在则在其中，否则在模板的新副本中，复制模板工作表sheetName为newSheetName，替换同名的工作表
         /// </summary>
         public void CreateNewSheet(string file, string sheetName, string newSheetName) {
             fileName = file;
-            workbook = File.Exists(file) ? Read(file) : template;
+            workbook = File.Exists(file) ? Read(file) : new HSSFWorkbook(new MemoryStream(template));
             int index = workbook.GetSheetIndex(newSheetName);
             if (index >= 0) {
                 workbook.RemoveSheetAt(index);
@@ -91,8 +91,8 @@ namespace WPFExcelReport {
 
         public void Close() {
             workbook?.Close();
-            template?.Close();
-            workbook = template = null;
+            workbook = null;
+            template = null;
             sheet = null;
         }
     }

@@ -12,6 +12,9 @@ namespace BELLAREX.Tests
 {
     public class DeliveryNoteReportTests
     {
+        //送货单模板
+        static readonly string Template = Path.Combine(PathHelper.ApplicationPath, "Report", "DeliveryNote.xls");
+
         //同BELLAREX的查询按钮：取送货单数据，按模板写Excel
         static void Query(string lfd, string color)
         {
@@ -19,7 +22,7 @@ namespace BELLAREX.Tests
             DataRow dwRow = ds.Tables["WBBST"].Rows[0];
             Dictionary<string, object> dicParamater = new Dictionary<string, object> {
                 { "DocType", "EXCEL" }, { "Company", "BELLAREX" },
-                { "ExcelFile", Path.Combine(PathHelper.ApplicationPath, "Report", "DeliveryNote.xls") } };
+                { "ExcelFile", Template } };
             foreach (string col in new[] { "WBBAUFKRS", "WBBAUFLFD", "WBBAUFPOS", "WBBALIEFSCH", "WBBTAX" })
             {
                 dicParamater[col] = dwRow[col].ToString();
@@ -83,6 +86,24 @@ namespace BELLAREX.Tests
             Assert.Equal(3, wb.NumberOfSheets);
             Assert.Equal("宝蓝色", Cell(wb, "01_700005_70000501_" + IntexRows.Blue, "SAL_COLOR"));
             Assert.Null(wb.GetSheet("DeliveryNote").GetRow(3).GetCell(1));
+        }
+
+        [Fact]
+        public void NewWorkbooksOfOneTemplate_HoldOnlyTheirOwnSheet()
+        {
+            File.Delete(FileOf("700006"));
+            File.Delete(FileOf("700007"));
+            ExcelAgent exAgent = new ExcelAgent();
+            exAgent.Open(Template);
+            exAgent.CreateNewSheet(FileOf("700006"), "DeliveryNote", "A");
+            exAgent.Save();
+            exAgent.CreateNewSheet(FileOf("700007"), "DeliveryNote", "B");
+            exAgent.Save();
+            exAgent.Close();
+
+            IWorkbook wb = Open("700007");
+            Assert.NotNull(wb.GetSheet("B"));
+            Assert.Null(wb.GetSheet("A"));
         }
     }
 }
