@@ -27,9 +27,9 @@ namespace BELLAREX.Tests
             {
                 dicParamater[col] = dwRow[col].ToString();
             }
-            DeliveryNoteReport w06r = new DeliveryNoteReport(dicParamater);
-            w06r.dsSource = ds;
-            w06r.GetDeliveryNoteReport("EXCEL");
+            DeliveryNoteReport deliveryNoteReport = new DeliveryNoteReport(dicParamater);
+            deliveryNoteReport.dsSource = ds;
+            deliveryNoteReport.GetDeliveryNoteReport("EXCEL");
         }
 
         //报表以合同号命名的工作簿

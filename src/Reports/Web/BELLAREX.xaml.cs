@@ -329,9 +329,9 @@ namespace WPFExcelReport {
                 dicParamater["WBBAUFPOS"] = dwRow["WBBAUFPOS"].ToString();
                 dicParamater["WBBALIEFSCH"] = dwRow["WBBALIEFSCH"].ToString();
                 dicParamater["WBBTAX"] = dwRow["WBBTAX"].ToString();
-                DeliveryNoteReport w06r = new DeliveryNoteReport(dicParamater);
-                w06r.dsSource = ds;
-                w06r.GetDeliveryNoteReport("EXCEL");
+                DeliveryNoteReport deliveryNoteReport = new DeliveryNoteReport(dicParamater);
+                deliveryNoteReport.dsSource = ds;
+                deliveryNoteReport.GetDeliveryNoteReport("EXCEL");
             }
         }
 
