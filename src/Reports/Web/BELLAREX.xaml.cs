@@ -393,18 +393,18 @@ namespace WPFExcelReport {
 
             try {
                 int i = 0;
-                int RowTo = 1;
                 int RowFrom = 1;
+                int RowTo = 1;
                 int j, k;
                 object CellValue = exAgent.GetCellValue(1, 1);
                 object CellValue2 = exAgent.GetCellValue(1, 1);
                 object RangeValue = exAgent.GetCellValue(1, 1);
 
                 //隐藏表格中没有数据的行
-                RowTo = 30;
-                RowFrom = 51;
+                RowFrom = 30;
+                RowTo = 51;
                 j = 3;
-                for (k = RowTo; k <= RowFrom; k++) {
+                for (k = RowFrom; k <= RowTo; k++) {
                     CellValue = exAgent.GetRangeValue(k, k, 9, 38);
                     if ((string)CellValue == "0") {
                         i = i + 1;
@@ -412,11 +412,11 @@ namespace WPFExcelReport {
                     }
                 }
 
-                RowTo = 53;
-                RowFrom = 56;
+                RowFrom = 53;
+                RowTo = 56;
                 j = 2;
                 int l;
-                for (l = RowTo; l <= RowFrom; l++) {
+                for (l = RowFrom; l <= RowTo; l++) {
                     CellValue = exAgent.GetRangeValue(l, l, 9, 38);
                     if ((string)CellValue == "0" && (string)CellValue == "0") {
                         i = i + 1;
@@ -424,12 +424,12 @@ namespace WPFExcelReport {
                     }
                 }
 
-                RowTo = 341;
-                RowFrom = 351;
+                RowFrom = 341;
+                RowTo = 351;
                 j = 17;  //A LIST
                 l = 23;
                 int m;
-                for (m = RowTo; m <= RowFrom; m++) {
+                for (m = RowFrom; m <= RowTo; m++) {
                     CellValue = exAgent.GetRangeValue(m, m, 3, 4);
                     CellValue2 = exAgent.GetRangeValue(m, m, 34, 35);
                     if ((string)CellValue == "0" && (string)CellValue2 == "0") {
@@ -441,24 +441,24 @@ namespace WPFExcelReport {
 
                 int dif = i - 18;
                 if (i > 0) {
-                    RowTo = 359;
-                    exAgent.InsertRows(RowTo, i - 18);
+                    RowFrom = 359;
+                    exAgent.InsertRows(RowFrom, i - 18);
                 }
 
 
-                RowTo = 433 + dif; //B LIST   
-                RowFrom = 1800 + dif;
+                RowFrom = 433 + dif; //B LIST   
+                RowTo = 1800 + dif;
 
                 //从本版块的起始行隐藏到后续的空行
-                for (int n = RowTo; n <= RowFrom; n++) {
+                for (int n = RowFrom; n <= RowTo; n++) {
                     CellValue = exAgent.GetRangeValue(n, n, 8, 34);
                     if ((string)CellValue == "0") {
 
-                        if (n == RowTo) {
+                        if (n == RowFrom) {
                             n--;
                         }
-                        exAgent.HideRows(n, j, RowFrom, j);
-                        n = RowFrom;
+                        exAgent.HideRows(n, j, RowTo, j);
+                        n = RowTo;
                     }
                 }
 
