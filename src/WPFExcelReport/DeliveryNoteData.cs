@@ -70,14 +70,14 @@ namespace WPFExcelReport
                 {
                     foreach (DataColumn dc in dsResult.Tables[TableName].Columns)
                     {
-                        if ((dc.ColumnName.ToString() == "WBBTAX"))
+                        if (dc.ColumnName == "WBBTAX")
                         {
                             b = Encoding.GetEncoding("ISO-8859-1").GetBytes(dw[dc.ColumnName].ToString().Trim());
                             value = System.Text.Encoding.GetEncoding("gb2312").GetString(b);
                             dw[dc.ColumnName] = value;
                         }
 
-                        if (dc.ColumnName.ToString() == "DES")
+                        if (dc.ColumnName == "DES")
                         {
                             b = Encoding.GetEncoding("ISO-8859-1").GetBytes(dw[dc.ColumnName].ToString().Trim());
                             value = System.Text.Encoding.GetEncoding("gb2312").GetString(b);
@@ -147,7 +147,7 @@ namespace WPFExcelReport
                 {
                     foreach (DataColumn dc in dsResult.Tables[TableName].Columns)
                     {
-                        if (dc.ColumnName.ToString() != "COLORSD" )
+                        if (dc.ColumnName != "COLORSD" )
                         {
                             byte[] b = Encoding.GetEncoding("ISO-8859-1").GetBytes(dw[dc.ColumnName].ToString().Trim());
                             string value = System.Text.Encoding.GetEncoding("gb2312").GetString(b);

@@ -94,7 +94,7 @@ namespace WPFExcelReport {
         private void bgWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
             try {                
                 setUI.AcceptChanges();
-                ((VKPOSDataGrid as FilteringDataGrid)).DataContext = setUI;
+                VKPOSDataGrid.DataContext = setUI;
                 this.DataContext = setUI; 
                 EventDispatcher.Instance.RaiseStatus("环境准备好", StatusEventType.Completed);
             } catch (Exception ex) {
@@ -282,7 +282,7 @@ namespace WPFExcelReport {
             dwWBBST["WBBAUFPOS"] = dwVKPOS["VKPAUFPOS"];
 
             setUI = m_DeliveryNoteData.GetVVTLIEF(setUI, dwWBBST);
-            (listVVTLIEF as FilteringDataGrid).DataContext = setUI;
+            listVVTLIEF.DataContext = setUI;
 
         }
 
@@ -298,7 +298,7 @@ namespace WPFExcelReport {
             dwWBBST["WBBALIEFSCH"] = dwVVLIEFSCH["VVTLIEFSCH"];
 
             setUI = m_DeliveryNoteData.GetCOLOR(setUI, dwWBBST);
-            (listCOLOR as FilteringDataGrid).DataContext = setUI;
+            listCOLOR.DataContext = setUI;
 
         }
         /// <summary>
@@ -314,7 +314,7 @@ namespace WPFExcelReport {
             dwWBBST["WBBTAX"] = dwVVLIEFSCH["WBBTAX"];
             
             setUI = m_DeliveryNoteData.GetWBBST(setUI, dwWBBST);
-            (listWBBST as FilteringDataGrid).DataContext = setUI;
+            listWBBST.DataContext = setUI;
 
         }
 
