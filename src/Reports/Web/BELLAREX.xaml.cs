@@ -371,7 +371,7 @@ namespace WPFExcelReport {
         public DeliveryNoteReport() { }
         public DeliveryNoteReport(Dictionary<string, object> dicParamater)
             : base(dicParamater) {
-            WBBAUFKRS = dicParamater["WBBAUFKRS"].ToString().Trim(); ;
+            WBBAUFKRS = dicParamater["WBBAUFKRS"].ToString().Trim();
             WBBAUFLFD = dicParamater["WBBAUFLFD"].ToString().Trim();
             WBBAUFPOS = dicParamater["WBBAUFPOS"].ToString().Trim();
             WBBALIEFSCH = dicParamater["WBBALIEFSCH"].ToString().Trim();
@@ -593,7 +593,7 @@ namespace WPFExcelReport {
                     temp = DateTime.Today.Month.ToString();
                     exAgent.SetCellValue(CellName, temp, true);
                     CellName = "DAY";
-                    temp = DateTime.Today.Day.ToString(); ;
+                    temp = DateTime.Today.Day.ToString();
                     exAgent.SetCellValue(CellName, temp, true);
                    
                    FillInVKPOS(dsSource.Tables["VKPOS"]);            
